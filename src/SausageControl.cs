@@ -712,7 +712,6 @@ public class SausageControl : MonoBehaviour {
     }
     
     public void Crash() {
-        movementSpeed = 0;
         hasCrashed = true;
         isGrinding = false;
         audio.PlayOneShot(deathSounds[Random.Range(0, deathSounds.Length)], 0.7f);
@@ -733,6 +732,7 @@ public class SausageControl : MonoBehaviour {
                  part.velocity = -transform.forward * movementSpeed * 5 + transform.up;
             }
         }
+        movementSpeed = 0;
         animator.enabled = false;
 
         UICam.GetComponent<Animator>().CrossFade("Wasted", 0.2f);
