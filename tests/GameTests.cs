@@ -120,6 +120,10 @@ public class GameTests {
         Assert.True(Said("Sound jumpSound") && Said("Sound jumpSound2 at 0.5"));
         Play("space 0.3");
         Assert.True(Model.GetBool("InAir"));
+        Assert.Equal(0, Rider.Find("Roll sound").audio.volume);
+        float yaw = Rider.eulerAngles.y;
+        Play("d 0.02");
+        Assert.Equal(1.8f, Rider.eulerAngles.y - yaw, 1);
         Assert.Equal(2, Engine.Log.Count(l => l.StartsWith("Sound jump")));
         Play("- 0.1", "space 0.3");
         Assert.True(Said("Model: Stunt 1"));
@@ -129,7 +133,7 @@ public class GameTests {
         Assert.False(Rider.Find("Particles").particleSystem.enableEmission);
         Assert.True(Said("Sound landSound"));
         Assert.False(Said("UI cam: Wasted"));
-        Assert.Equal(Time.timeSinceLevelLoad - 0.75f, float.Parse(Engine.Labels.Last()), 1);
+        Assert.InRange(Time.timeSinceLevelLoad - 0.75f - float.Parse(Engine.Labels.Last()), 0, 0.1f);
     }
 
     [Fact]

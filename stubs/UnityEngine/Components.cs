@@ -42,7 +42,6 @@ namespace UnityEngine {
     public class Animator : Behaviour {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         readonly Dictionary<string, (float time, string method)> events = new Dictionary<string, (float, string)>();
-        public string state { get; private set; }
 
         /// <summary>The scene's animation event: the method of the object's scripts called time seconds into the state.</summary>
         public void AddEvent(string stateName, float time, string method) => events[stateName] = (time, method);
@@ -50,7 +49,6 @@ namespace UnityEngine {
         public void CrossFade(string stateName, float transitionDuration) => Play(stateName);
 
         public void Play(string stateName) {
-            state = stateName;
             Engine.Print(name + ": " + stateName);
             if (events.TryGetValue(stateName, out var e)) {
                 Engine.StartCoroutine(this, Event(e.time, e.method));

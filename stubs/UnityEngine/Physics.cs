@@ -13,8 +13,9 @@ namespace UnityEngine {
         internal Rigidbody attachedRigidbody {
             get {
                 for (Transform t = transform; t; t = t.parent) {
-                    if (t.GetComponent<Rigidbody>()) {
-                        return t.GetComponent<Rigidbody>();
+                    Rigidbody body = t.GetComponent<Rigidbody>();
+                    if (body) {
+                        return body;
                     }
                 }
                 return null;
