@@ -93,7 +93,7 @@ public class Grind : MonoBehaviour {
 		// Points are cached in Start, so markers added later are not drawn until Start runs again.
 		for(int i = 0; i < points.Length-1; i ++)
 		{
-			if(points[i])
+			if(points[i] && points[i+1])
 				Debug.DrawRay(points[i].position, points[i+1].position-points[i].position, Color.red);
 		}
 	}

@@ -330,6 +330,7 @@ public class SausageControl : MonoBehaviour {
         // Too slow to keep sliding falls off the rail without a jump impulse.
         if (movementSpeed <= 0.02f) {
             StopGrinding(false);               
+            return;
         }
         
         // Rails add a small speed gain over time: 1/15 per second.

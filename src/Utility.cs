@@ -26,6 +26,6 @@ public static class Utility{
 				to.z -= 360;
 			}
 		}
-		return Vector3.Slerp(from, to , t);
+		return Vector3.Lerp(from, to , t);
 	}
 }

@@ -169,6 +169,10 @@ public class GameTests {
         PlayUntil("w", () => Said("Model: Air"));
         Assert.True(Rider.position.z > 25.5f);
         Assert.False(Rider.rigidbody.isKinematic);
+        Start(1, -8, 10);
+        PlayUntil("w", () => Said("Model: Grind"));
+        PlayUntil("s", () => Said("Model: Air"));
+        Assert.True(Rider.position.z < 25.5f, "slowed off before the rail's end");
     }
 
     [Fact]

@@ -8,7 +8,8 @@ public class HelperTests {
     public void RotSlerpTakesTheShortWayAcrossZero() {
         Vector3 half = Utility.RotSlerp(new Vector3(10, 350, 0), new Vector3(10, 10, 0), 0.5f);
         Assert.Equal(0, half.y, 3);
-        Assert.Equal(14.142f, half.x, 3);
+        Assert.Equal(10, half.x, 3);
+        Assert.Equal(new Vector3(), Utility.RotSlerp(new Vector3(10, 0, 0), new Vector3(350, 0, 0), 0.5f));
         Assert.Equal(0, Utility.RotSlerp(new Vector3(10, 10, 0), new Vector3(10, 710, 0), 0.5f).y, 3);
     }
 

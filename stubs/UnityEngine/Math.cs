@@ -53,24 +53,6 @@ namespace UnityEngine {
             float d = Dot(from.normalized, to.normalized);
             return (float)Math.Acos(Mathf.Clamp(d, -1, 1)) * Mathf.Rad2Deg;
         }
-
-        /// <summary>Turns the direction by angle and moves the length linearly.</summary>
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t) {
-            t = Mathf.Clamp(t, 0, 1);
-            if (a.magnitude < 1e-5f || b.magnitude < 1e-5f) {
-                return Lerp(a, b, t);
-            }
-            float angle = Angle(a, b);
-            Vector3 axis = Cross(a, b);
-            if (axis.magnitude < 1e-5f * a.magnitude * b.magnitude) {
-                if (angle < 90) {
-                    return Lerp(a, b, t);
-                }
-                // Opposite vectors: any axis square to them will do.
-                axis = Cross(a, Math.Abs(a.normalized.x) < 0.9f ? right : up);
-            }
-            return Quaternion.AngleAxis(angle * t, axis) * a.normalized * Mathf.Lerp(a.magnitude, b.magnitude, t);
-        }
     }
 
     public struct Quaternion {
