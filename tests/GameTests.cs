@@ -6,7 +6,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Each job played through the scenes that example/ builds, by the commands a player types.</summary>
+/// <summary>Each part of the game played through the scenes that example/ builds, by the commands a player types.</summary>
 public class GameTests {
     static void Start(int level, float x = 0, float z = 0) {
         Game.Setup();
